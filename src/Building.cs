@@ -1,0 +1,174 @@
+using UnityEngine;
+using System.Collections.Generic;
+
+/// <summary>
+/// A placed grid building that produces resources over time from linked inputs and, if NeedsSource
+/// is set, from an adjacent source building.
+/// </summary>
+public class Building : MonoBehaviour {
+
+	[System.Serializable]
+	public class ResourceInstance {
+		public Resource Type;
+		public int Amount;
+		public int Max;
+		public float AmountPerSecond;
+		public List<Resource> Requirements;
+		[HideInInspector]
+		public float timer;
+	}
+
+	[System.Serializable]
+	public class BuyOption {
+		public GameObject Spawn;
+		public Resource Type;
+		public int Price;
+		[HideInInspector]
+		public float timer;
+	}
+
+	public List<ResourceInstance> Resources = new List<ResourceInstance> ();
+	public List<BuyOption> BuyOptions = new List<BuyOption> ();
+	public Resource SourceOf;
+	public Resource NeedsSource;
+	public bool CanLink;
+	private Health health;
+	private GameState state;
+	public string Description;
+
+	void Start(){
+		health = GetComponent<Health> ();
+		if (health != null) {
+			health.OnKill += delegate {
+				FindObjectOfType<GameState>().UnRegister(gameObject);
+			};
+		}
+		state = FindObjectOfType<GameState>();
+	}
+
+	private List<Building> tempb1 = new List<Building>(), tempb2 = new List<Building>();
+	private List<Resource> tempr1 = new List<Resource>(), tempr2 = new List<Resource>();
+
+	// Update is called once per frame
+	void Update () {
+		if (IsActive()) {
+			foreach (var r in Resources) {
+				r.timer += Time.deltaTime;
+				// Seconds per unit; an AmountPerSecond of 0 gives infinity, so that resource never
+				// produces.
+				float t = 1 / r.AmountPerSecond;
+				// The timer keeps growing while the building is full or starved, so production
+				// resumes at once when room or inputs appear.
+				if (r.timer >= t && r.Amount < r.Max) {
+					bool hasSource = NeedsSource == null;
+					if (!hasSource) {
+						int c = 0;
+						// Converts the centre of a 2x2 footprint to its lower-left tile; e.g. x
+						// 10.0 gives tile 10 (9.5 rounds to even), scanning tiles 9 to 12.
+						int x = Mathf.RoundToInt(transform.position.x - 0.5f);
+						int y = Mathf.RoundToInt(transform.position.y - 0.5f);
+						// Scans a 4x4 ring around the 2x2 footprint and consumes one unit from the
+						// first source found.
+						for (int a = x - 1; a < x + 3 && !hasSource; a++) {
+							for (int b = y - 1; b < y + 3 && !hasSource; b++) {
+								foreach (var obj in state.ObjectsAt (a, b)) {
+									c++;
+									var fl = obj.GetComponent<Building> ();
+									// Every object on a scanned tile is assumed to carry a
+									// Building component.
+									if (fl.SourceOf == NeedsSource) {
+										if(fl.getAmount(NeedsSource) > 0){
+											fl.ChangeAmount (NeedsSource, -1);
+											hasSource = true;
+											break;
+										}
+									}
+								}
+							}
+						}
+					}
+					if (hasSource) {
+						tempb1.Clear();
+						tempb2.Clear();
+						tempr1.Clear();
+						tempr2.Clear();
+						tempr1.AddRange(r.Requirements);
+						// Inputs come only from connections whose Destination is this building.
+						foreach (var c in Object.FindObjectsOfType<Connection>()) {
+							if (c.Destination == this) {
+								tempb1.Add (c.Source);
+							}
+						}
+						bool succ = true;
+						// Takes each requirement, one unit at a time, from the first linked
+						// building that has it; duplicates in Requirements cost one unit each.
+						while(tempr1.Count > 0){
+							var res = tempr1 [0];
+							Building source = null;
+							foreach (var b in tempb1) {
+								if (b.getAmount (res) > 0) {
+									source = b;
+									break;
+								}
+							}
+							if (source != null) {
+								source.ChangeAmount (res, -1);
+								tempr1.RemoveAt (0);
+								tempb2.Add (source);
+								tempr2.Add (res);
+							} else {
+								succ = false;
+								break;
+							}
+						}
+						if (succ) {
+							r.timer = 0;
+							r.Amount++;
+						} else {
+							// On a missing input, refunds every unit taken in this attempt so
+							// nothing is lost; the source unit is not refunded.
+							for (int i = 0; i < tempb2.Count; i++) {
+								tempb2 [i].ChangeAmount (tempr2 [i], 1);
+							}
+						}
+					}
+				}
+			}
+		}
+	}
+
+	/// <summary>
+	/// Under construction until health is full; buildings without Health are always active.
+	/// </summary>
+	public bool IsActive(){
+		return health == null || health.Amount >= health.Max;
+	}
+
+	/// <summary>
+	/// Applies the change to every entry of that type, with no clamping, so amounts can go
+	/// negative.
+	/// </summary>
+	public void ChangeAmount(Resource r, int amount){
+		foreach (var resource in Resources) {
+			if (resource.Type == r) {
+				resource.Amount += amount;
+			}
+		}
+	}
+
+	public int getAmount(Resource r){
+		foreach (var resource in Resources) {
+			if (resource.Type == r) {
+				return resource.Amount;
+			}
+		}
+		return 0;
+	}
+
+	void OnEnable(){
+		FindObjectOfType<GameState>().Register(gameObject);
+	}
+	void OnDisable(){
+
+	}
+}
