@@ -1,11 +1,17 @@
+using System;
+using System.Globalization;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
+using Object = UnityEngine.Object;
+using Random = UnityEngine.Random;
 
 [assembly: CollectionBehavior (DisableTestParallelization = true)]
 
 /// <summary>
-/// Each test begins from a fresh scene, as the start builds it, and plays typed commands.
+/// Each test begins from a fresh scene, as the start builds it, and plays typed commands. With seed
+/// 1 a lead ore lies at 4.5 7.5, so a mine fits at 6.5 7.5 and at 4.5 5.5.
 /// </summary>
 public class GameTests {
 
@@ -22,17 +28,155 @@ public class GameTests {
 		return output.ToString ();
 	}
 
+	/// <summary>
+	/// The building on that tile of the grid.
+	/// </summary>
+	static Building Tile(int x, int y){
+		return Object.FindObjectOfType<GameState> ().ObjectsAt (x, y) [0].GetComponent<Building> ();
+	}
+
+	static int Gold(){
+		return Tile (0, 0).Resources [0].Amount;
+	}
+
+	static string At(Component c){
+		return string.Format (CultureInfo.InvariantCulture, "{0} {1}", c.transform.position.x, c.transform.position.y);
+	}
+
+	static Worker[] Workers(){
+		return Object.FindObjectsOfType<Worker> ().Where (w => !w.IsEnemy).ToArray ();
+	}
+
+	/// <summary>
+	/// The first worker puts up that building at that point.
+	/// </summary>
+	static string Build(string name, string at){
+		return Run ("click " + At (Workers () [0]), "press Build " + name, "click " + at);
+	}
+
 	[Fact]
 	public void TheSceneLoadsWithLeadOreOnTheGrid(){
 		Run ("wait 3");
 		var state = Object.FindObjectOfType<GameState> ();
-		int ores = 0;
-		foreach (var b in Object.FindObjectsOfType<Building> ()) {
-			if (b.SourceOf != null) {
-				ores++;
-				Assert.Contains (b.gameObject, state.ObjectsAt (Mathf.RoundToInt (b.transform.position.x + 0.5f), Mathf.RoundToInt (b.transform.position.y + 0.5f)));
-			}
+		var ores = Object.FindObjectsOfType<Building> ().Where (b => b.SourceOf != null).ToArray ();
+		Assert.Equal (300, ores.Length);
+		foreach (var ore in ores) {
+			Assert.Contains (ore.gameObject, state.ObjectsAt (Mathf.RoundToInt (ore.transform.position.x + 0.5f), Mathf.RoundToInt (ore.transform.position.y + 0.5f)));
 		}
-		Assert.Equal (300, ores);
+	}
+
+	[Fact]
+	public void ClickingTheWorkerOpensTheBuildMenuOnceAndEmptyGroundClosesIt(){
+		string menu = Run ("click 3 0.5", "show");
+		Assert.Contains ("Build Mine (10g)\nDigs a lead a second from lead ore beside it.\nBuild Smelter (15g)", menu);
+		Assert.Contains ("Cursor 3 0.5", menu);
+		string closed = Run ("click 5 -3", "show");
+		Assert.DoesNotContain ("Build", closed);
+		Assert.DoesNotContain ("Cursor", closed);
+		string again = Run ("click 3 0.5", "click 3 0.5", "show");
+		Assert.Single (again.Split ('\n'), l => l == "Build Mine (10g)");
+	}
+
+	[Fact]
+	public void PlacingAMineBesideOreTakesItsPriceSelectsItAndSendsTheWorker(){
+		string placed = Build ("Mine", "6.5 7.5") + Run ("show");
+		Assert.Contains ("Mine\nLead: 0/10", placed);
+		Assert.Equal (20, Gold ());
+		Assert.Equal ("Mine", Tile (6, 7).name);
+		Run ("wait 5");
+		Assert.True (Vector2.Distance (Workers () [0].transform.position, new Vector2 (6.5f, 7.5f)) < 2.5f);
+	}
+
+	[Fact]
+	public void PlacingRefusesTakenTilesTheGridsEdgeNoOreAndTooLittleGold(){
+		string refused = Build ("Mine", "0.5 0.5") + Run ("click 12.5 0.5", "show");
+		Assert.Equal (2, refused.Split ('\n').Count (l => l == "Cannot place this building here"));
+		Assert.Contains ("Mine 12.5 0.5", refused);
+		Assert.DoesNotContain ("Mine 12.5 0.5", Run ("rclick 12.5 0.5", "show"));
+		Assert.DoesNotContain ("Cannot place", Run ("wait 4", "show"));
+		Assert.Contains ("Cannot place", Build ("Smelter", "200 200") + Run ("show"));
+		Tile (0, 0).Resources [0].Amount = 12;
+		Assert.Contains ("not enough resources", Run ("click 12.5 0.5", "show"));
+		Assert.Equal (12, Gold ());
+	}
+
+	[Fact]
+	public void TheWorkerConstructsTheBuildingWhichProducesNothingUntilDone(){
+		Build ("Mine", "6.5 7.5");
+		var health = Tile (6, 7).GetComponent<Health> ();
+		Assert.Contains ("HealthBar(Clone) 6.5 8.75 0.4x0.3", Run ("wait 2", "show"));
+		Assert.Equal (0, Tile (6, 7).Resources [0].Amount);
+		var blinks = Enumerable.Range (0, 30).Select (i => Run ("wait 0.02", "show").Contains ("Construction(Clone)"));
+		Assert.Equal (2, blinks.Distinct ().Count ());
+		string done = Run ("wait 8", "show");
+		Assert.Equal (health.Max, health.Amount);
+		Assert.DoesNotContain ("HealthBar", done);
+		Assert.DoesNotContain ("Construction", done);
+	}
+
+	[Fact]
+	public void AFinishedMineDigsALeadASecondFromTheOreUpToItsMax(){
+		Build ("Mine", "6.5 7.5");
+		Run ("wait 8");
+		var mine = Tile (6, 7).Resources [0];
+		var ore = Tile (4, 7).Resources [0];
+		int before = mine.Amount;
+		Run ("wait 3");
+		Assert.InRange (mine.Amount - before, 2, 3);
+		Assert.Equal (100 - mine.Amount, ore.Amount);
+		Run ("wait 10");
+		Assert.Equal (10, mine.Amount);
+		Assert.Equal (90, ore.Amount);
+	}
+
+	[Fact]
+	public void ASmelterMakesGoldOnlyFromLeadOfALinkedMine(){
+		Build ("Mine", "6.5 7.5");
+		Run ("wait 8");
+		Build ("Smelter", "10.5 7.5");
+		Run ("wait 10");
+		var smelter = Tile (10, 7).Resources [0];
+		Assert.Equal (0, smelter.Amount);
+		Run ("click 6.5 7.5", "press Link", "click 10.5 7.5", "wait 4");
+		Assert.InRange (smelter.Amount, 3, 4);
+		Assert.Equal (100 - Tile (6, 7).Resources [0].Amount - smelter.Amount, Tile (4, 7).Resources [0].Amount);
+	}
+
+	[Fact]
+	public void LinkingAMineToASmelterLeavesOneLinkAndRefusesMistakes(){
+		Tile (0, 0).Resources [0].Amount = 100;
+		Build ("Mine", "6.5 7.5");
+		Build ("Mine", "4.5 5.5");
+		Build ("Smelter", "10.5 7.5");
+		Build ("Smelter", "18.5 7.5");
+		string linked = Run ("click 6.5 7.5", "press Link", "click 10.5 7.5", "show");
+		Assert.StartsWith ("Mine\n", linked);
+		Run ("press Link", "click 10.5 7.5");
+		var link = Object.FindObjectsOfType<Connection> ().Single ();
+		Assert.Equal (Tile (6, 7), link.Source);
+		Assert.Equal (Tile (10, 7), link.Destination);
+		Assert.Contains ("That building doesn't need this resource.", Run ("press Link", "click 4.5 5.5", "show"));
+		Run ("click 18.5 7.5", "rclick 0 0");
+		Assert.Single (Object.FindObjectsOfType<Connection> ());
+	}
+
+	[Fact]
+	public void BuyingAWorkerTakesItsPriceAndPutsItTwoUnitsFromTheBase(){
+		Run ("click 0.5 0.5", "press Buy Worker");
+		Assert.Equal (25, Gold ());
+		var bought = Workers ().Single (w => w.name == "Worker(Clone)");
+		Assert.InRange (Vector2.Distance (bought.transform.position, new Vector2 (0.5f, 0.5f)), 1.9f, 2.1f);
+		Tile (0, 0).Resources [0].Amount = 3;
+		Run ("press Buy Worker");
+		Assert.Equal (2, Workers ().Length);
+		Assert.Equal (3, Gold ());
+	}
+
+	[Fact]
+	public void PanelsShowTheSelectedStockAndTotalsWithoutOre(){
+		Build ("Mine", "6.5 7.5");
+		string shown = Run ("wait 10", "click 0.5 0.5", "show");
+		Assert.Contains ("Base\nGold: 20/100", shown);
+		Assert.Contains ("Gold: 20\nLead: " + Tile (6, 7).Resources [0].Amount + "\n", shown);
 	}
 }
