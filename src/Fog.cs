@@ -47,8 +47,8 @@ public class Fog : MonoBehaviour {
 								}
 							}
 						}
-						// Several hits in one check spawn children once per worker.
 						Destroy (gameObject, 0.25f);
+						break;
 					}
 				}
 			}

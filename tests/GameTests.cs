@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -43,8 +44,12 @@ public class GameTests {
 		return string.Format (CultureInfo.InvariantCulture, "{0} {1}", c.transform.position.x, c.transform.position.y);
 	}
 
-	static Worker[] Workers(){
-		return Object.FindObjectsOfType<Worker> ().Where (w => !w.IsEnemy).ToArray ();
+	static Worker[] Workers(bool enemies = false){
+		return Object.FindObjectsOfType<Worker> ().Where (w => w.IsEnemy == enemies).ToArray ();
+	}
+
+	static GameObject Enemy(float x, float y){
+		return Object.Instantiate (Object.FindObjectOfType<WaveHandler> ().EnemyPrefab, new Vector3 (x, y, 0), Quaternion.identity);
 	}
 
 	/// <summary>
@@ -178,5 +183,102 @@ public class GameTests {
 		string shown = Run ("wait 10", "click 0.5 0.5", "show");
 		Assert.Contains ("Base\nGold: 20/100", shown);
 		Assert.Contains ("Gold: 20\nLead: " + Tile (6, 7).Resources [0].Amount + "\n", shown);
+	}
+
+	[Fact]
+	public void FogSplitsOnceAndClearsAroundFriendlyWorkersOnly(){
+		Enemy (-24, -24);
+		Run ("click 0.5 0.5", "press Buy Worker", "wait 1");
+		var fog = Object.FindObjectsOfType<Fog> ();
+		Assert.Contains (fog, f => f.transform.position.x == -24 && f.transform.position.y == -24 && f.divisions == 3);
+		foreach (var w in Workers ()) {
+			Run ("click " + At (w), "rclick -20 10");
+		}
+		Run ("wait 8");
+		fog = Object.FindObjectsOfType<Fog> ();
+		Assert.Equal (fog.Length, fog.Select (f => (f.transform.position.x, f.transform.position.y, f.divisions)).Distinct ().Count ());
+		foreach (var w in Workers ()) {
+			Assert.DoesNotContain (fog, f => Mathf.Max (Math.Abs (f.transform.position.x - w.transform.position.x), Math.Abs (f.transform.position.y - w.transform.position.y)) < 10);
+		}
+		Assert.Contains (fog, f => f.transform.position.x == 24 && f.transform.position.y == 24 && f.divisions == 3);
+	}
+
+	[Fact]
+	public void AMovedWorkerWalksAroundTheBaseFacingItsWayAndSettles(){
+		var worker = Workers () [0];
+		var home = Tile (0, 0).GetComponent<Collider2D> ().bounds;
+		Run ("click 3 0.5", "rclick -3 0.5");
+		for (int i = 1; i <= 50; i++) {
+			var p = worker.transform.position;
+			Assert.False (p.x > home.min.x && p.x < home.max.x && p.y > home.min.y && p.y < home.max.y);
+			if (i == 10) {
+				Assert.True (worker.GetComponent<AudioSource> ().volume > 0.5f);
+				Assert.NotEqual (0, worker.transform.rotation.z);
+			}
+			Run ("wait 0.1");
+		}
+		Assert.True (Vector2.Distance (worker.transform.position, new Vector2 (-3, 0)) < 0.1f);
+		Assert.True (worker.GetComponent<Rigidbody2D> ().velocity.magnitude < 0.1f);
+	}
+
+	[Fact]
+	public void AWorkerWithNoPathStaysAndLogsIt(){
+		Tile (0, 0).Resources [0].Amount = 100;
+		Build ("Smelter", "-2.5 1.5");
+		Build ("Smelter", "-0.5 2.5");
+		Build ("Smelter", "-1.5 -0.5");
+		Run ("wait 6");
+		var worker = Workers () [0];
+		var log = new StringWriter ();
+		var console = Console.Out;
+		Console.SetOut (log);
+		foreach (string goal in new[] { "-1 1", "100 100" }) {
+			var start = worker.transform.position;
+			Run ("click " + At (worker), "rclick " + goal, "wait 2");
+			Assert.True (Vector2.Distance (worker.transform.position, start) < 0.1f);
+		}
+		Console.SetOut (console);
+		Assert.Equal (2, log.ToString ().Split ('\n').Count (l => l == "no path found"));
+	}
+
+	[Fact]
+	public void KeysPanTheCameraAndLaterClicksMapThroughIt(){
+		Run ("keys 1 0", "wait 1", "keys 0 1", "wait 0.5", "keys 0 0");
+		Assert.Equal (10, Camera.main.transform.position.x, 3);
+		Assert.Equal (5, Camera.main.transform.position.y, 3);
+		Assert.Contains ("Cursor -7 -4.5", Run ("click -7 -4.5", "show"));
+	}
+
+	[Fact]
+	public void WavesBringTheirEnemiesTogetherOnARingAroundTheBuildings(){
+		var seen = new HashSet<Worker> ();
+		foreach (var (wait, count) in new[] { (59.9, 0), (0.2, 2), (39.8, 0), (0.2, 3), (39.8, 0), (0.2, 3) }) {
+			Run ("wait " + wait.ToString (CultureInfo.InvariantCulture));
+			var fresh = Workers (true).Where (seen.Add).ToArray ();
+			Assert.Equal (count, fresh.Length);
+			foreach (var e in fresh) {
+				Assert.InRange (Vector2.Distance (e.transform.position, new Vector2 (0.25f, 0.25f)), 17, 23);
+				Assert.All (fresh, o => Assert.True (Vector2.Distance (o.transform.position, e.transform.position) < 6));
+			}
+		}
+	}
+
+	[Fact]
+	public void AnEnemyWearsDownTheSelectedBaseUntilItLeavesTheGrid(){
+		var enemy = Enemy (10.5f, 0.5f).GetComponent<Health> ();
+		var worker = Workers () [0].GetComponent<Health> ();
+		var home = Tile (0, 0).GetComponent<Health> ();
+		Run ("click 0.5 0.5", "wait 4");
+		Assert.True (enemy.Amount < 5);
+		Assert.Equal (worker.Amount, enemy.Amount);
+		float before = home.Amount;
+		Run ("wait 2");
+		Assert.Equal (before - 2, home.Amount, 3);
+		string after = Run ("wait 10", "show");
+		Assert.True (home == null);
+		Assert.Empty (Object.FindObjectOfType<GameState> ().ObjectsAt (0, 0));
+		Assert.DoesNotContain ("Base", after);
+		Assert.Equal (2, Object.FindObjectsOfType<SpriteRenderer> ().Count (s => s.name == "HealthBar(Clone)"));
+		Assert.Contains ("not enough resources", Build ("Smelter", "0.5 0.5") + Run ("show"));
 	}
 }

@@ -316,7 +316,7 @@ namespace UnityEngine {
 
 		internal bool on = true;
 		internal bool started;
-		static Dictionary<string, MethodInfo> methods = new Dictionary<string, MethodInfo> ();
+		static Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo> ();
 
 		/// <summary>
 		/// Setting it on an object in the scene calls OnEnable or OnDisable.
@@ -337,7 +337,7 @@ namespace UnityEngine {
 		/// Calls the script's message method of that name, when it has one.
 		/// </summary>
 		internal void Call(string message){
-			string key = GetType ().FullName + "." + message;
+			var key = (GetType (), message);
 			if (!methods.TryGetValue (key, out var m)) {
 				m = methods [key] = GetType ().GetMethod (message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
 			}

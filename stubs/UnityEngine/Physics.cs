@@ -56,6 +56,10 @@ namespace UnityEngine {
 			return dx * dx + dy * dy <= radius * radius;
 		}
 
+		static bool overlaps(Bounds b, Vector2 min, Vector2 max){
+			return b.min.x <= max.x && b.max.x >= min.x && b.min.y <= max.y && b.max.y >= min.y;
+		}
+
 		public static Collider2D OverlapCircle(Vector2 point, float radius){
 			var found = hits (defaultMask, b => touches (b, point, radius));
 			return found.Count > 0 ? found [0] : null;
@@ -64,7 +68,7 @@ namespace UnityEngine {
 		public static Collider2D[] OverlapAreaAll(Vector2 a, Vector2 b){
 			var min = new Vector2 (Mathf.Min (a.x, b.x), Mathf.Min (a.y, b.y));
 			var max = new Vector2 (Mathf.Max (a.x, b.x), Mathf.Max (a.y, b.y));
-			return hits (defaultMask, c => c.min.x <= max.x && c.max.x >= min.x && c.min.y <= max.y && c.max.y >= min.y).ToArray ();
+			return hits (defaultMask, c => overlaps (c, min, max)).ToArray ();
 		}
 
 		public static int OverlapAreaNonAlloc(Vector2 a, Vector2 b, Collider2D[] results){
@@ -81,7 +85,13 @@ namespace UnityEngine {
 		public static RaycastHit2D[] CircleCastAll(Vector2 origin, float radius, Vector2 direction, float distance, int layerMask){
 			direction.Normalize ();
 			float step = radius / 10;
+			Vector2 end = origin + direction * distance, r = new Vector2 (radius, radius);
+			var min = new Vector2 (Mathf.Min (origin.x, end.x), Mathf.Min (origin.y, end.y)) - r;
+			var max = new Vector2 (Mathf.Max (origin.x, end.x), Mathf.Max (origin.y, end.y)) + r;
 			var found = hits (layerMask, b => {
+				if (!overlaps (b, min, max)) {
+					return false;
+				}
 				for (float d = 0; d < distance + step; d += step) {
 					if (touches (b, origin + direction * Mathf.Min (d, distance), radius)) {
 						return true;
