@@ -35,7 +35,7 @@ namespace UnityEngine {
 		public static void Frame(){
 			Time.time += Time.deltaTime;
 			foreach (var go in objects.ToArray ()) {
-				foreach (var c in go.components.ToArray ()) {
+				foreach (var c in go.components) {
 					if (c is Behaviour b && b.on && go.live) {
 						if (!b.started) {
 							b.started = true;
