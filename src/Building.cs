@@ -61,12 +61,13 @@ public class Building : MonoBehaviour {
 				// resumes at once when room or inputs appear.
 				if (r.timer >= t && r.Amount < r.Max) {
 					bool hasSource = NeedsSource == null;
+					Building sourceBuilding = null;
 					if (!hasSource) {
 						int c = 0;
-						// Converts the centre of a 2x2 footprint to its lower-left tile; e.g. x
-						// 10.0 gives tile 10 (9.5 rounds to even), scanning tiles 9 to 12.
-						int x = Mathf.RoundToInt(transform.position.x - 0.5f);
-						int y = Mathf.RoundToInt(transform.position.y - 0.5f);
+						// Converts the centre of a 2x2 footprint to its lower-left tile, as
+						// GameState does; e.g. x 10.0 gives tile 9, scanning tiles 8 to 11.
+						int x = Mathf.FloorToInt(transform.position.x - 0.5f);
+						int y = Mathf.FloorToInt(transform.position.y - 0.5f);
 						// Scans a 4x4 ring around the 2x2 footprint and consumes one unit from the
 						// first source found.
 						for (int a = x - 1; a < x + 3 && !hasSource; a++) {
@@ -79,6 +80,7 @@ public class Building : MonoBehaviour {
 									if (fl.SourceOf == NeedsSource) {
 										if(fl.getAmount(NeedsSource) > 0){
 											fl.ChangeAmount (NeedsSource, -1);
+											sourceBuilding = fl;
 											hasSource = true;
 											break;
 										}
@@ -125,10 +127,13 @@ public class Building : MonoBehaviour {
 							r.timer = 0;
 							r.Amount++;
 						} else {
-							// On a missing input, refunds every unit taken in this attempt so
-							// nothing is lost; the source unit is not refunded.
+							// On a missing input, refunds every unit taken in this attempt, the
+							// source unit too, so nothing is lost.
 							for (int i = 0; i < tempb2.Count; i++) {
 								tempb2 [i].ChangeAmount (tempr2 [i], 1);
+							}
+							if (sourceBuilding != null) {
+								sourceBuilding.ChangeAmount (NeedsSource, 1);
 							}
 						}
 					}

@@ -29,8 +29,8 @@ public class GameState : MonoBehaviour {
 	private void iterateIdx(GameObject go, DoAtIdx d){
 		var bmin = (Vector2) go.GetComponent<Collider2D> ().bounds.min;
 		var bmax = (Vector2) go.GetComponent<Collider2D> ().bounds.max;
-		for (int x = Mathf.RoundToInt (bmin.x + 0.5f); x < Mathf.RoundToInt (bmax.x + 0.5f); x++) {
-			for (int y = Mathf.RoundToInt (bmin.y + 0.5f); y < Mathf.RoundToInt (bmax.y + 0.5f); y++) {
+		for (int x = Mathf.FloorToInt (bmin.x + 0.5f); x < Mathf.FloorToInt (bmax.x + 0.5f); x++) {
+			for (int y = Mathf.FloorToInt (bmin.y + 0.5f); y < Mathf.FloorToInt (bmax.y + 0.5f); y++) {
 				// Shifts coordinates by 150 so -150,-150 maps to index 0; no bounds check here, so
 				// objects outside the grid index wrongly.
 				int i = x + maxd + ((y + maxd) * size);
@@ -45,8 +45,8 @@ public class GameState : MonoBehaviour {
 	private void iterateCoords(GameObject go, DoAt d){
 		var bmin = (Vector2) go.GetComponent<Collider2D> ().bounds.min;
 		var bmax = (Vector2) go.GetComponent<Collider2D> ().bounds.max;
-		for (int x = Mathf.RoundToInt (bmin.x + 0.5f); x < Mathf.RoundToInt (bmax.x + 0.5f); x++) {
-			for (int y = Mathf.RoundToInt (bmin.y + 0.5f); y < Mathf.RoundToInt (bmax.y + 0.5f); y++) {
+		for (int x = Mathf.FloorToInt (bmin.x + 0.5f); x < Mathf.FloorToInt (bmax.x + 0.5f); x++) {
+			for (int y = Mathf.FloorToInt (bmin.y + 0.5f); y < Mathf.FloorToInt (bmax.y + 0.5f); y++) {
 				d (x, y);
 			}
 		}

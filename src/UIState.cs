@@ -256,12 +256,12 @@ public class UIState : MonoBehaviour {
 			break;
 		case State.SelectWorker:
 			BuildLayout.SetActive (false);
-			foreach (var b in BuildLayout.GetComponentsInChildren<Button>()) {
+			foreach (var b in BuildLayout.GetComponentsInChildren<Button>(true)) {
 				Destroy (b.gameObject);
 			}
 			bool first = true;
 			// Keeps the first Text, which is a header, and removes the description labels.
-			foreach(var text in BuildLayout.GetComponentsInChildren<Text>()){
+			foreach(var text in BuildLayout.GetComponentsInChildren<Text>(true)){
 				if(first){
 					first = false;
 					continue;
@@ -271,7 +271,7 @@ public class UIState : MonoBehaviour {
 			break;
 		case State.SelectBuilding:
 			SelectionLayout.SetActive (false);
-			foreach (var b in SelectionLayout.GetComponentsInChildren<Button>()) {
+			foreach (var b in SelectionLayout.GetComponentsInChildren<Button>(true)) {
 				if (b != NewConnectionButton) {
 					Destroy (b.gameObject);
 				}

@@ -68,6 +68,8 @@ public class GameTests {
 		foreach (var ore in ores) {
 			Assert.Contains (ore.gameObject, state.ObjectsAt (Mathf.RoundToInt (ore.transform.position.x + 0.5f), Mathf.RoundToInt (ore.transform.position.y + 0.5f)));
 		}
+		var moved = Object.Instantiate (ores [0], new Vector3 (20, 20, 0), Quaternion.identity);
+		Assert.Contains (moved.gameObject, state.ObjectsAt (19, 19));
 	}
 
 	[Fact]
@@ -78,8 +80,9 @@ public class GameTests {
 		string closed = Run ("click 5 -3", "show");
 		Assert.DoesNotContain ("Build", closed);
 		Assert.DoesNotContain ("Cursor", closed);
-		string again = Run ("click 3 0.5", "click 3 0.5", "show");
+		string again = Run ("click 3 0.5", "click 0.5 0.5", "click 3 0.5", "show");
 		Assert.Single (again.Split ('\n'), l => l == "Build Mine (10g)");
+		Assert.Single (again.Split ('\n'), l => l.StartsWith ("Digs"));
 	}
 
 	[Fact]
@@ -132,6 +135,11 @@ public class GameTests {
 		Run ("wait 10");
 		Assert.Equal (10, mine.Amount);
 		Assert.Equal (90, ore.Amount);
+		mine.Amount = 0;
+		mine.Requirements.Add (Tile (0, 0).Resources [0].Type);
+		Run ("wait 1");
+		Assert.Equal (0, mine.Amount);
+		Assert.Equal (90, ore.Amount);
 	}
 
 	[Fact]
@@ -171,6 +179,7 @@ public class GameTests {
 		Assert.Equal (25, Gold ());
 		var bought = Workers ().Single (w => w.name == "Worker(Clone)");
 		Assert.InRange (Vector2.Distance (bought.transform.position, new Vector2 (0.5f, 0.5f)), 1.9f, 2.1f);
+		Assert.Single (Run ("click 5 -3", "click 0.5 0.5", "show").Split ('\n'), l => l == "Buy Worker (5g)");
 		Tile (0, 0).Resources [0].Amount = 3;
 		Run ("press Buy Worker");
 		Assert.Equal (2, Workers ().Length);

@@ -205,5 +205,9 @@ namespace UnityEngine {
 		public static int RoundToInt(float f){
 			return (int)Math.Round (f);
 		}
+
+		public static int FloorToInt(float f){
+			return (int)Math.Floor (f);
+		}
 	}
 }

@@ -152,17 +152,20 @@ namespace UnityEngine {
 		}
 
 		/// <summary>
-		/// The components of this object and its whole subtree, active or not.
+		/// The components of this object and its subtree; inactive objects only when asked.
 		/// </summary>
-		public T[] GetComponentsInChildren<T>(){
+		public T[] GetComponentsInChildren<T>(bool includeInactive = false){
 			var found = new List<T> ();
+			if (!includeInactive && !activeInHierarchy) {
+				return found.ToArray ();
+			}
 			foreach (var c in components) {
 				if (c is T t) {
 					found.Add (t);
 				}
 			}
 			foreach (var child in transform.children) {
-				found.AddRange (child.gameObject.GetComponentsInChildren<T> ());
+				found.AddRange (child.gameObject.GetComponentsInChildren<T> (includeInactive));
 			}
 			return found.ToArray ();
 		}
