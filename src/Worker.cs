@@ -97,9 +97,8 @@ public class Worker : MonoBehaviour
         var rb = GetComponent<Rigidbody2D>();
         rb.AddForce(targetDir * MaxForce);
 
-        // 57.29578 converts radians to degrees; minus 90 turns a sprite facing up toward the
-        // travel direction.
-        float rot = Mathf.Atan2(targetDir.y, targetDir.x) * 57.29578f - 90f;
+        // Minus 90 turns a sprite facing up toward the travel direction.
+        float rot = Mathf.Atan2(targetDir.y, targetDir.x) * Mathf.Rad2Deg - 90f;
         // Below 0.3 units from the target the direction is unstable, so the facing is left alone.
         if (targetDir.sqrMagnitude > 0.3f * 0.3f)
         {

@@ -158,6 +158,7 @@ namespace UnityEngine {
 	public static class Mathf {
 
 		public const float PI = (float)Math.PI;
+		public const float Rad2Deg = 57.29578f;
 
 		public static float Sqrt(float f){
 			return (float)Math.Sqrt (f);
