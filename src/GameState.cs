@@ -16,7 +16,7 @@ public class GameState : MonoBehaviour {
 
 	public List<BuildOption> AvailabeBuildings;
 
-	private List<GameObject>[] tiles = new List<GameObject>[300 * 300];
+	private List<GameObject>[] tiles = new List<GameObject>[size * size];
 	private delegate void DoAtIdx(int idx);
 	private delegate void DoAt(int x, int y);
 	public const int size = 300, mind = -150, maxd = 150;
@@ -27,8 +27,8 @@ public class GameState : MonoBehaviour {
 	/// tiles 9 and 10.
 	/// </summary>
 	private void iterateIdx(GameObject go, DoAtIdx d){
-		var bmin = (Vector2) go.GetComponent<Collider2D> ().bounds.min;
-		var bmax = (Vector2) go.GetComponent<Collider2D> ().bounds.max;
+		var bmin = go.GetComponent<Collider2D> ().bounds.min;
+		var bmax = go.GetComponent<Collider2D> ().bounds.max;
 		for (int x = Mathf.FloorToInt (bmin.x + 0.5f); x < Mathf.FloorToInt (bmax.x + 0.5f); x++) {
 			for (int y = Mathf.FloorToInt (bmin.y + 0.5f); y < Mathf.FloorToInt (bmax.y + 0.5f); y++) {
 				// Shifts coordinates by 150 so -150,-150 maps to index 0; no bounds check here, so
@@ -43,8 +43,8 @@ public class GameState : MonoBehaviour {
 	/// Same tile walk as iterateIdx, giving coordinates for bounds checking.
 	/// </summary>
 	private void iterateCoords(GameObject go, DoAt d){
-		var bmin = (Vector2) go.GetComponent<Collider2D> ().bounds.min;
-		var bmax = (Vector2) go.GetComponent<Collider2D> ().bounds.max;
+		var bmin = go.GetComponent<Collider2D> ().bounds.min;
+		var bmax = go.GetComponent<Collider2D> ().bounds.max;
 		for (int x = Mathf.FloorToInt (bmin.x + 0.5f); x < Mathf.FloorToInt (bmax.x + 0.5f); x++) {
 			for (int y = Mathf.FloorToInt (bmin.y + 0.5f); y < Mathf.FloorToInt (bmax.y + 0.5f); y++) {
 				d (x, y);
