@@ -46,8 +46,8 @@ public class Building : MonoBehaviour {
 		state = FindObjectOfType<GameState>();
 	}
 
-	private List<Building> tempb1 = new List<Building>(), tempb2 = new List<Building>();
-	private List<Resource> tempr1 = new List<Resource>(), tempr2 = new List<Resource>();
+	private List<Building> inputBuildings = new List<Building>(), takenFrom = new List<Building>();
+	private List<Resource> neededResources = new List<Resource>(), takenResources = new List<Resource>();
 
 	// Update is called once per frame
 	void Update () {
@@ -63,7 +63,6 @@ public class Building : MonoBehaviour {
 					bool hasSource = NeedsSource == null;
 					Building sourceBuilding = null;
 					if (!hasSource) {
-						int c = 0;
 						// Converts the centre of a 2x2 footprint to its lower-left tile, as
 						// GameState does; e.g. x 10.0 gives tile 9, scanning tiles 8 to 11.
 						int x = Mathf.FloorToInt(transform.position.x - 0.5f);
@@ -73,14 +72,13 @@ public class Building : MonoBehaviour {
 						for (int a = x - 1; a < x + 3 && !hasSource; a++) {
 							for (int b = y - 1; b < y + 3 && !hasSource; b++) {
 								foreach (var obj in state.ObjectsAt (a, b)) {
-									c++;
-									var fl = obj.GetComponent<Building> ();
+									var candidate = obj.GetComponent<Building> ();
 									// Every object on a scanned tile is assumed to carry a
 									// Building component.
-									if (fl.SourceOf == NeedsSource) {
-										if(fl.getAmount(NeedsSource) > 0){
-											fl.ChangeAmount (NeedsSource, -1);
-											sourceBuilding = fl;
+									if (candidate.SourceOf == NeedsSource) {
+										if(candidate.getAmount(NeedsSource) > 0){
+											candidate.ChangeAmount (NeedsSource, -1);
+											sourceBuilding = candidate;
 											hasSource = true;
 											break;
 										}
@@ -90,24 +88,24 @@ public class Building : MonoBehaviour {
 						}
 					}
 					if (hasSource) {
-						tempb1.Clear();
-						tempb2.Clear();
-						tempr1.Clear();
-						tempr2.Clear();
-						tempr1.AddRange(r.Requirements);
+						inputBuildings.Clear();
+						takenFrom.Clear();
+						neededResources.Clear();
+						takenResources.Clear();
+						neededResources.AddRange(r.Requirements);
 						// Inputs come only from connections whose Destination is this building.
 						foreach (var c in Object.FindObjectsOfType<Connection>()) {
 							if (c.Destination == this) {
-								tempb1.Add (c.Source);
+								inputBuildings.Add (c.Source);
 							}
 						}
 						bool succ = true;
 						// Takes each requirement, one unit at a time, from the first linked
 						// building that has it; duplicates in Requirements cost one unit each.
-						while(tempr1.Count > 0){
-							var res = tempr1 [0];
+						while(neededResources.Count > 0){
+							var res = neededResources [0];
 							Building source = null;
-							foreach (var b in tempb1) {
+							foreach (var b in inputBuildings) {
 								if (b.getAmount (res) > 0) {
 									source = b;
 									break;
@@ -115,9 +113,9 @@ public class Building : MonoBehaviour {
 							}
 							if (source != null) {
 								source.ChangeAmount (res, -1);
-								tempr1.RemoveAt (0);
-								tempb2.Add (source);
-								tempr2.Add (res);
+								neededResources.RemoveAt (0);
+								takenFrom.Add (source);
+								takenResources.Add (res);
 							} else {
 								succ = false;
 								break;
@@ -129,8 +127,8 @@ public class Building : MonoBehaviour {
 						} else {
 							// On a missing input, refunds every unit taken in this attempt, the
 							// source unit too, so nothing is lost.
-							for (int i = 0; i < tempb2.Count; i++) {
-								tempb2 [i].ChangeAmount (tempr2 [i], 1);
+							for (int i = 0; i < takenFrom.Count; i++) {
+								takenFrom [i].ChangeAmount (takenResources [i], 1);
 							}
 							if (sourceBuilding != null) {
 								sourceBuilding.ChangeAmount (NeedsSource, 1);
