@@ -40,9 +40,9 @@ public class UIState : MonoBehaviour {
 	/// click is true only when called from the background button.
 	/// </summary>
 	void UpdateState(bool click){
-		var camPos = Camera.main.ScreenToWorldPoint(Input.mousePosition);
-		camPos.z = 0;
-		Collider2D col = Physics2D.OverlapCircle (camPos, 0.3f);
+		var mousePos = Camera.main.ScreenToWorldPoint(Input.mousePosition);
+		mousePos.z = 0;
+		Collider2D col = Physics2D.OverlapCircle (mousePos, 0.3f);
 		GameObject obj = col == null ? null : col.gameObject;
 		Building bld = obj == null ? null : obj.GetComponent<Building>();
 		// Falls back to no selection when the selected object is destroyed.
@@ -80,22 +80,22 @@ public class UIState : MonoBehaviour {
 			break;
 		case State.SelectWorker:
 			if (Input.GetMouseButtonDown (1)) {
-				Selected.GetComponent<Worker> ().MoveTo (camPos);
+				Selected.GetComponent<Worker> ().MoveTo (mousePos);
 			}
 			break;
 		case State.NoSelection:
 			break;
 		case State.SelectConnection:
 			var lr = connection.GetComponent<LineRenderer> ();
-			Vector3 ck = (camPos - connection.transform.position);
+			Vector3 offset = (mousePos - connection.transform.position);
 			bool tooLong = false;
 			// Links are capped at 10 units; a longer drag is shown clipped and cannot be
 			// completed.
-			if(ck.sqrMagnitude > 10 * 10){
+			if(offset.sqrMagnitude > 10 * 10){
 				tooLong = true;
-				ck = ck.normalized * 10f;
+				offset = offset.normalized * 10f;
 			}
-			lr.SetPosition (1, ck);
+			lr.SetPosition (1, offset);
 			if (click && !tooLong && obj != null && obj != Selected) {
 				var building = obj.GetComponent<Building> ();
 				if (building != null && building.CanLink) {
@@ -135,7 +135,7 @@ public class UIState : MonoBehaviour {
 			break;
 		case State.PlaceBuilding:
 			// Snaps to half-integer positions, matching the grid tiles.
-			Selected.transform.position = new Vector2(Mathf.Round (camPos.x - 0.5f) + 0.5f, Mathf.Round (camPos.y - 0.5f) + 0.5f);
+			Selected.transform.position = new Vector2(Mathf.Round (mousePos.x - 0.5f) + 0.5f, Mathf.Round (mousePos.y - 0.5f) + 0.5f);
 			if(Input.GetMouseButtonDown(1)){
 				Destroy(Selected);
 				SetState (State.NoSelection);
