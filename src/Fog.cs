@@ -8,7 +8,7 @@ public class Fog : MonoBehaviour {
 
 	public int divisions;
 	public GameObject FogPrefab;
-	private float width;
+	private float halfWidth;
 	/// <summary>
 	/// Shared buffer holds at most 10 hits, so extra colliders in the area are ignored.
 	/// </summary>
@@ -17,13 +17,13 @@ public class Fog : MonoBehaviour {
 	private float timer;
 
 	void Start(){
-		// Half-size of the tile; divisions 3 gives width 4, a 9x9 sprite.
-		width = Mathf.Pow (2, divisions) * 0.5f;
+		// Half-size of the tile; divisions 3 gives halfWidth 4, a 9x9 sprite.
+		halfWidth = Mathf.Pow (2, divisions) * 0.5f;
 		// Adds a 10-unit margin so workers are seen before they reach the fog.
-		float m = width + 10;
+		float m = halfWidth + 10;
 		min = new Vector2 (transform.position.x - m, transform.position.y - m);
 		max = new Vector2 (transform.position.x + m, transform.position.y + m);
-		GetComponent<SpriteRenderer> ().size = new Vector2 (width * 2 + 1, width * 2 + 1);
+		GetComponent<SpriteRenderer> ().size = new Vector2 (halfWidth * 2 + 1, halfWidth * 2 + 1);
 	}
 	void Update () {
 		timer -= Time.deltaTime;
@@ -39,10 +39,10 @@ public class Fog : MonoBehaviour {
 						if (divisions > 0) {
 							for (int x = 0; x < 2; x++) {
 								for (int y = 0; y < 2; y++) {
-									// Children sit at plus or minus half of width, the centres of
+									// Children sit at plus or minus halfWidth / 2, the centres of
 									// the four quadrants.
-									Vector3 k = new Vector3 (transform.position.x - (x - 0.5f) * width, transform.position.y - (y - 0.5f) * width, 0);
-									GameObject newObj = Instantiate (FogPrefab, k, Quaternion.identity);
+									Vector3 childPos = new Vector3 (transform.position.x - (x - 0.5f) * halfWidth, transform.position.y - (y - 0.5f) * halfWidth, 0);
+									GameObject newObj = Instantiate (FogPrefab, childPos, Quaternion.identity);
 									newObj.GetComponent<Fog> ().divisions = divisions - 1;
 								}
 							}
